@@ -138,7 +138,13 @@ namespace ValnoMex
             {
                 // Registry write failures, such as missing rights on HKEY_LOCAL_MACHINE, are
                 // swallowed, so no PID is stored.
-                Registry.SetValue(HIPDFCTRLWIN32, key, valueData);
+                // The key is written through and closed at once: mono keeps an open key's values in
+                // memory, where another process's values, such as HIPDFCTRL, are never seen.
+                using (RegistryKey regKey = Registry.LocalMachine.CreateSubKey(HIPDFCTRLWIN32.Substring(Registry.LocalMachine.Name.Length + 1)))
+                {
+                    regKey.SetValue(key, valueData);
+                    regKey.Flush();
+                }
             }
             catch (Exception e) { }
         }
@@ -160,10 +166,19 @@ namespace ValnoMex
 
             try
             {
-                Registry.SetValue(HIPDFCTRLWIN32, key, valueData);
+                using (RegistryKey regKey = Registry.LocalMachine.CreateSubKey(HIPDFCTRLWIN32.Substring(Registry.LocalMachine.Name.Length + 1)))
+                {
+                    regKey.SetValue(key, valueData);
+                    regKey.Flush();
+                }
             }
             catch (Exception e) { }
         } 
+
+        public static string getLogPath()
+        {
+            return System.AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\');
+        }
 
         public static int CheckLicense()
         {

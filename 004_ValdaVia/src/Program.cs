@@ -164,7 +164,10 @@ namespace ValdaVia
 
             ValnoMex.ValnoMexManager.saveConverterPid(strPrinterName);
 
+            ValnoMex.ValnoMexManager valnoMexManager = new ValnoMex.ValnoMexManager(strPrinterName);
+            valnoMexManager.Run();
             returnVal = fnConvert(strPrinterName, strPrinterPath, strInFile, strOutFile, nOverwrite, nTimeout, strSerial);
+            valnoMexManager.Stop();
             
             System.Console.WriteLine("{0}\n", returnVal);
             return returnVal;
@@ -261,7 +264,6 @@ namespace ValdaVia
             string installDir = fenviViaServerKey.GetValue("INSTALL_DIR").ToString();
             installDir = installDir.Substring(0, installDir.LastIndexOf("FenviVia"));
 
-			installDir = @"C:\Program Files\FenviVia\";
 			string fenviviaCmdPath = string.Format(@"{0}{1}\bin\hipdfctrl.exe", installDir, converter);
 			string fenviViaConfPath = string.Format(@"@""{0}{1}\FenviViaConf.txt""", installDir, converter);
 			string arguments = string.Format(@"{0} -sOutputFile=""{1}"" -c .setpdfwrite -f ""{2}""", fenviViaConfPath, strOutput, strInput);

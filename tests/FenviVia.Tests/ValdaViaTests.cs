@@ -1,0 +1,43 @@
+using System.IO;
+using Microsoft.Win32;
+using Xunit;
+
+namespace FenviVia.Tests
+{
+    public class ValdaViaTests
+    {
+        [Theory]
+        [InlineData("-ver", "version : 1.0.0.1")]
+        [InlineData("-serial fenvivia -infile X.ps -outfile Y.pdf -printername FenviViaPDF", "31147")]
+        public void AnswersBeforeAndAtTheLicenceCheck(string arguments, string expected)
+        {
+            Assert.Equal(expected, Programs.Run("ValdaVia.exe", arguments));
+        }
+
+        [Fact]
+        public void ConvertsPostScriptThroughHipdfctrl()
+        {
+            string folder = Programs.NewFolder();
+            string input = Path.Combine(folder, "page.ps");
+            string output = Path.Combine(folder, "OUT.pdf");
+            File.WriteAllText(input, "%!PS\n/Helvetica findfont 24 scalefont setfont 72 700 moveto (PostScript page) show showpage\n");
+
+            Assert.Equal(11111, ValdaVia.Program.fnConvert("FenviViaPDF", Programs.NewFolder(), input, output, 0, 600, "fenvivia"));
+            Assert.Contains("PostScript page", Programs.PdfText(output));
+            byte[] first = File.ReadAllBytes(output);
+
+            Assert.Equal(11111, ValdaVia.Program.fnConvert("FenviViaPDF", Programs.NewFolder(), input, output, 0, 600, "fenvivia"));
+            Assert.Contains("PostScript page", Programs.PdfText(Path.Combine(folder, "OUT(1).pdf")));
+            Assert.Equal(first, File.ReadAllBytes(output));
+        }
+
+        [Fact]
+        public void ReportsErrors()
+        {
+            Assert.Equal(21311, ValdaVia.Program.fnConvert("FenviViaPDF", "", "", "", 0, 600, "fenvivia"));
+            Assert.Equal(21419, ValdaVia.Program.fnConvert("FenviViaPDF", "", "page.txt", "out.pdf", 0, 600, "fenvivia"));
+            Assert.Equal(21423, Programs.Without(Registry.ClassesRoot, ".doc", "Content Type",
+                () => ValdaVia.Program.fnConvert("FenviViaPDF", "", "page.ps", "out.pdf", 0, 600, "fenvivia")));
+        }
+    }
+}
