@@ -91,8 +91,8 @@ namespace ValnoMex
                 sTREG_HIPDFHUB = String.Format(@"SOFTWARE\FENVIVIA\{0}", ConverterPrinternName);
             }
             Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(sTREG_HIPDFHUB, Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
-            // Reads DOCUMENT and HIPDFCTRL, but saveConverterPid writes CONVERTER, so HIPDFCTRL
-            // must be set elsewhere or GetValue returns null and ToString throws.
+            // Reads DOCUMENT and HIPDFCTRL; saveConverterPid writes CONVERTER, and HIPDFCTRL is
+            // recorded by the converter engine hipdfctrl, without which GetValue returns null and ToString throws.
             string HIPDFCTRLPid = key.GetValue("HIPDFCTRL").ToString();
             string DocumentPid = key.GetValue("DOCUMENT").ToString();
             string converterPid = Process.GetCurrentProcess().Id.ToString();
