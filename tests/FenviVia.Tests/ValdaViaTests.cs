@@ -14,6 +14,15 @@ namespace FenviVia.Tests
             Assert.Equal(expected, Programs.Run("ValdaVia.exe", arguments));
         }
 
+        // The Ghostscript process that hipdfctrl recorded for the watchdog.
+        private static string Engine()
+        {
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\FENVIVIA\FenviConverterViaPDF"))
+            {
+                return (string)key.GetValue("HIPDFCTRL");
+            }
+        }
+
         [Fact]
         public void ConvertsPostScriptThroughHipdfctrl()
         {
@@ -25,10 +34,12 @@ namespace FenviVia.Tests
             Assert.Equal(11111, ValdaVia.Program.fnConvert("FenviViaPDF", Programs.NewFolder(), input, output, 0, 600, "fenvivia"));
             Assert.Contains("PostScript page", Programs.PdfText(output));
             byte[] first = File.ReadAllBytes(output);
+            string engine = Engine();
 
             Assert.Equal(11111, ValdaVia.Program.fnConvert("FenviViaPDF", Programs.NewFolder(), input, output, 0, 600, "fenvivia"));
             Assert.Contains("PostScript page", Programs.PdfText(Path.Combine(folder, "OUT(1).pdf")));
             Assert.Equal(first, File.ReadAllBytes(output));
+            Assert.NotEqual(engine, Engine());
         }
 
         [Fact]
