@@ -61,12 +61,20 @@ namespace FenviViaServerPptConverter
                 }
                 else if(args[i] == "-overwrite" && i + 1 < args.Length)
                 {
-                    // Convert.ToInt32 throws on non-numeric text, and nothing here catches it.
-                    nOverwrite = Convert.ToInt32(args[++i]);
+                    // Non-numeric text is refused as a missing argument is.
+                    if(!int.TryParse(args[++i], out nOverwrite))
+                    {
+                        Console.WriteLine("{0}\n", nRetLackOfArg);
+                        return nRetLackOfArg;
+                    }
                 }
                 else if(args[i] == "-timeout" && i + 1 < args.Length)
                 {
-                    nTimeOut = Convert.ToInt32(args[++i]);
+                    if(!int.TryParse(args[++i], out nTimeOut))
+                    {
+                        Console.WriteLine("{0}\n", nRetLackOfArg);
+                        return nRetLackOfArg;
+                    }
                 }
             }
 
@@ -194,11 +202,13 @@ namespace FenviViaServerPptConverter
             {
                 // Removes PDFs left over from earlier runs before printing, because the poll below
                 // takes the first PDF it finds in this folder regardless of which job produced it.
-                // A failure here is ignored and printing goes ahead.
+                // A failure here, such as a missing or invalid printer folder, which the poll would
+                // meet too, ends the conversion before printing.
                 fnDeleteFileInFolder(strPrinterWorkDir);
             }
             catch
             {
+                return nRet;
             }
 
             Microsoft.Office.Interop.PowerPoint.Application pptApp = new Microsoft.Office.Interop.PowerPoint.ApplicationClass();

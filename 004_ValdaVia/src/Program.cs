@@ -117,12 +117,20 @@ namespace ValdaVia
 
                 else if (args[i] == "-overwrite" && i + 1 < args.Length)
                 {
-                    nOverwrite = System.Convert.ToInt32(args[++i]);
+                    if (!int.TryParse(args[++i], out nOverwrite))
+                    {
+                        System.Console.WriteLine("{0}\n", E_PS_CONVERTER_OUTFILE_EMPTY);
+                        return E_PS_CONVERTER_OUTFILE_EMPTY;
+                    }
                 }
 
                 else if (args[i] == "-timeout" && i + 1 < args.Length)
                 {
-                    nTimeout = System.Convert.ToInt32(args[++i]);
+                    if (!int.TryParse(args[++i], out nTimeout))
+                    {
+                        System.Console.WriteLine("{0}\n", E_PS_CONVERTER_OUTFILE_EMPTY);
+                        return E_PS_CONVERTER_OUTFILE_EMPTY;
+                    }
                 }
             }
 
@@ -144,7 +152,7 @@ namespace ValdaVia
                 return ValnoMex.ExceptionMessage.E_PS_CONVERTER_INVALID_LICENSE;
             }
 
-            if (strInFile == string.Empty || strOutFile == string.Empty)
+            if (strInFile == string.Empty || strOutFile == string.Empty || strPrinterName.Length < 5)
             {
                 System.Console.WriteLine("{0}\n", E_PS_CONVERTER_OUTFILE_EMPTY);
                 return E_PS_CONVERTER_OUTFILE_EMPTY;
@@ -186,7 +194,7 @@ namespace ValdaVia
             int E_PS_CONVERTER_WRONG_PS_FORMAT              = ValnoMex.ExceptionMessage.E_PS_CONVERTER_WRONG_PS_FORMAT;
             int E_PS_CONVERTER_CANNOT_FIND_CONTENTTYPE      = ValnoMex.ExceptionMessage.E_PS_CONVERTER_CANNOT_FIND_CONTENTTYPE;
 
-			if(strInput == string.Empty || strInput == "" || strOutput == string.Empty || strOutput == "" || strKey == string.Empty || strKey == "")
+			if(strInput == string.Empty || strInput == "" || strOutput == string.Empty || strOutput == "" || strKey == string.Empty || strKey == "" || strPrinterName.Length < 5)
 			{
 				return E_PS_CONVERTER_INFILE_EMPTY;
 			}
@@ -260,8 +268,13 @@ namespace ValdaVia
 				strInstPath = string.Format(@"SOFTWARE\FENVIVIA\{0}", "FenviViaCreatorServer");
 			}
 
-			Microsoft.Win32.RegistryKey fenviViaServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(strInstPath, Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
+			Microsoft.Win32.RegistryKey fenviViaServerKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(strInstPath, Microsoft.Win32.RegistryKeyPermissionCheck.ReadSubTree);
+			if (fenviViaServerKey == null)
+			{
+				return returnVal;
+			}
             string installDir = fenviViaServerKey.GetValue("INSTALL_DIR").ToString();
+            fenviViaServerKey.Close();
             installDir = installDir.Substring(0, installDir.LastIndexOf("FenviVia"));
 
 			string fenviviaCmdPath = string.Format(@"{0}{1}\bin\hipdfctrl.exe", installDir, converter);
@@ -278,13 +291,21 @@ namespace ValdaVia
 			{
 				using (System.Diagnostics.Process proc = System.Diagnostics.Process.Start(info))
 				{
-				    proc.WaitForExit();
+				    if (!proc.WaitForExit(nTimeOut * 1000))
+				    {
+				        proc.Kill();
+				        return returnVal;
+				    }
+				    if (proc.ExitCode != 0)
+				    {
+				        return returnVal;
+				    }
 				}
 			}
 
 			catch
 			{
-
+				return returnVal;
 			}
 
 			returnVal = E_PS_CONVERTER_SUCCESS;

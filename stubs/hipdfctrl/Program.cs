@@ -1,17 +1,22 @@
-// Stand-in for hipdfctrl.exe, the converter engine: hands its arguments on to Ghostscript (gs) and records
-// the pid of gs as HIPDFCTRL under the converter's key, where the ValnoMex watchdog reads it.
+// Stand-in for hipdfctrl.exe, the converter engine: records its pid as HIPDFCTRL under the converter's key,
+// where the ValnoMex watchdog reads it, then becomes Ghostscript (gs) with its arguments, so that the pid
+// and the exit code are those of gs.
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.InteropServices;
 using Microsoft.Win32;
 
 namespace hipdfctrl
 {
     class Program
     {
+        [DllImport("libc", SetLastError = true)]
+        static extern int execvp(string file, string[] argv);
+
         static int Main(string[] args)
         {
-            List<string> gsArgs = new List<string>();
+            List<string> gsArgs = new List<string> { "gs" };
             string converter = null;
             for (int i = 0; i < args.Length; i++)
             {
@@ -26,23 +31,21 @@ namespace hipdfctrl
                 {
                     converter = Path.GetFileName(Path.GetDirectoryName(arg.Substring(1)));
                 }
-                gsArgs.Add("\"" + arg + "\"");
+                gsArgs.Add(arg);
             }
 
-            using (Process gs = Process.Start(new ProcessStartInfo("gs", string.Join(" ", gsArgs)) { UseShellExecute = false }))
+            if (converter != null)
             {
-                if (converter != null)
+                string keyPath = (ValnoMex.ValnoMexManager.IsWow64() ? @"SOFTWARE\Wow6432Node\FENVIVIA\" : @"SOFTWARE\FENVIVIA\") + converter;
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(keyPath))
                 {
-                    string keyPath = (ValnoMex.ValnoMexManager.IsWow64() ? @"SOFTWARE\Wow6432Node\FENVIVIA\" : @"SOFTWARE\FENVIVIA\") + converter;
-                    using (RegistryKey key = Registry.LocalMachine.CreateSubKey(keyPath))
-                    {
-                        key.SetValue("HIPDFCTRL", gs.Id.ToString());
-                        key.Flush();
-                    }
+                    key.SetValue("HIPDFCTRL", Process.GetCurrentProcess().Id.ToString());
+                    key.Flush();
                 }
-                gs.WaitForExit();
-                return gs.ExitCode;
             }
+            gsArgs.Add(null);
+            execvp("gs", gsArgs.ToArray());
+            return Marshal.GetLastWin32Error();
         }
     }
 }

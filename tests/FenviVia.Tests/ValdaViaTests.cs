@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Microsoft.Win32;
 using Xunit;
@@ -49,6 +50,33 @@ namespace FenviVia.Tests
             Assert.Equal(21419, ValdaVia.Program.fnConvert("FenviViaPDF", "", "page.txt", "out.pdf", 0, 600, "fenvivia"));
             Assert.Equal(21423, Programs.Without(Registry.ClassesRoot, ".doc", "Content Type",
                 () => ValdaVia.Program.fnConvert("FenviViaPDF", "", "page.ps", "out.pdf", 0, 600, "fenvivia")));
+            Assert.Equal(21311, ValdaVia.Program.fnConvert("PDF", "", "page.ps", "out.pdf", 0, 600, "fenvivia"));
+
+            // On a 32-bit machine the server's install key is looked for where setup did not write it.
+            string architecture = Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE");
+            Environment.SetEnvironmentVariable("PROCESSOR_ARCHITECTURE", "x86");
+            try
+            {
+                Assert.Equal(19999, ValdaVia.Program.fnConvert("FenviViaPDF", "", "page.ps", "out.pdf", 0, 600, "fenvivia"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PROCESSOR_ARCHITECTURE", architecture);
+            }
+        }
+
+        [Fact]
+        public void ReportsWhenTheEngineFails()
+        {
+            string folder = Programs.NewFolder();
+            string notPostScript = Path.Combine(folder, "text.ps");
+            string endless = Path.Combine(folder, "endless.ps");
+            File.WriteAllText(notPostScript, "plain text, not PostScript\n");
+            File.WriteAllText(endless, "%!PS\n{} loop\n");
+
+            Assert.Equal(19999, ValdaVia.Program.fnConvert("FenviViaNone", "", notPostScript, Path.Combine(folder, "none.pdf"), 0, 600, "fenvivia"));
+            Assert.Equal(19999, ValdaVia.Program.fnConvert("FenviViaPDF", "", notPostScript, Path.Combine(folder, "text.pdf"), 0, 600, "fenvivia"));
+            Assert.Equal(19999, ValdaVia.Program.fnConvert("FenviViaPDF", "", endless, Path.Combine(folder, "endless.pdf"), 0, 3, "fenvivia"));
         }
     }
 }
