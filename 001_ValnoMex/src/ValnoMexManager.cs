@@ -30,7 +30,7 @@ namespace ValnoMex
 
         public static bool IsWow64()
         {
-            string processor_architecture = System.Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE").ToString();
+            string processor_architecture = System.Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE");
             // An architecture value containing "86" (x86) picks the plain key; anything else picks
             // the Wow6432Node key.
             if (processor_architecture.IndexOf("86") > -1)
@@ -67,8 +67,8 @@ namespace ValnoMex
         /// </summary>
         public void OnTimer()
         {
-            int timout_second = 3 * 60;
-            while (0 != timout_second--)
+            int timeout_second = 3 * 60;
+            while (0 != timeout_second--)
             {
                 System.Threading.Thread.Sleep(1000);
             }
@@ -80,22 +80,21 @@ namespace ValnoMex
         {
             // Index 5 must lie within the name: a name shorter than five characters makes Insert
             // throw, and the same key is built in both save methods so all three agree.
-            string ConverterPrinternName = printerName.Insert(5, "Converter");
-            string sTREG_HIPDFHUB = "";
+            string ConverterPrinterName = printerName.Insert(5, "Converter");
+            string converterKeyPath = "";
             if (IsWow64())
             {
-                sTREG_HIPDFHUB = String.Format(@"SOFTWARE\Wow6432Node\FENVIVIA\{0}", ConverterPrinternName);
+                converterKeyPath = String.Format(@"SOFTWARE\Wow6432Node\FENVIVIA\{0}", ConverterPrinterName);
             }
             else
             {
-                sTREG_HIPDFHUB = String.Format(@"SOFTWARE\FENVIVIA\{0}", ConverterPrinternName);
+                converterKeyPath = String.Format(@"SOFTWARE\FENVIVIA\{0}", ConverterPrinterName);
             }
-            Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(sTREG_HIPDFHUB, Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
+            Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(converterKeyPath, Microsoft.Win32.RegistryKeyPermissionCheck.ReadWriteSubTree);
             // Reads DOCUMENT and HIPDFCTRL; saveConverterPid writes CONVERTER, and HIPDFCTRL is
             // recorded by the converter engine hipdfctrl, without which GetValue returns null and ToString throws.
             string HIPDFCTRLPid = key.GetValue("HIPDFCTRL").ToString();
             string DocumentPid = key.GetValue("DOCUMENT").ToString();
-            string converterPid = Process.GetCurrentProcess().Id.ToString();
             Process[] PList = Process.GetProcesses();
 
             foreach (Process p in PList)
@@ -124,14 +123,14 @@ namespace ValnoMex
             GetWindowThreadProcessId(new IntPtr(wHandle.ToInt32()), out PID);
             object valueData = String.Format("{0}", PID);
             Printer = Printer.Insert(5, "Converter");
-            string HIPDFCTRLWIN32 = "";
+            string converterKeyPath = "";
             if (IsWow64())
             {
-                HIPDFCTRLWIN32 = REG_HIPDFHUB_X64 + Printer;
+                converterKeyPath = REG_HIPDFHUB_X64 + Printer;
             }
             else
             {
-                HIPDFCTRLWIN32 = REG_HIPDFHUB_X86 + Printer;
+                converterKeyPath = REG_HIPDFHUB_X86 + Printer;
             }
 
             try
@@ -140,7 +139,7 @@ namespace ValnoMex
                 // swallowed, so no PID is stored.
                 // The key is written through and closed at once: mono keeps an open key's values in
                 // memory, where another process's values, such as HIPDFCTRL, are never seen.
-                using (RegistryKey regKey = Registry.LocalMachine.CreateSubKey(HIPDFCTRLWIN32.Substring(Registry.LocalMachine.Name.Length + 1)))
+                using (RegistryKey regKey = Registry.LocalMachine.CreateSubKey(converterKeyPath.Substring(Registry.LocalMachine.Name.Length + 1)))
                 {
                     regKey.SetValue(key, valueData);
                     regKey.Flush();
@@ -154,19 +153,19 @@ namespace ValnoMex
             string key = "CONVERTER";
             object valueData = String.Format("{0}", Process.GetCurrentProcess().Id);
             Printer = Printer.Insert(5, "Converter");
-            string HIPDFCTRLWIN32 = "";
+            string converterKeyPath = "";
             if (IsWow64())
             {
-                HIPDFCTRLWIN32 = REG_HIPDFHUB_X64 + Printer;
+                converterKeyPath = REG_HIPDFHUB_X64 + Printer;
             }
             else
             {
-                HIPDFCTRLWIN32 = REG_HIPDFHUB_X86 + Printer;
+                converterKeyPath = REG_HIPDFHUB_X86 + Printer;
             }
 
             try
             {
-                using (RegistryKey regKey = Registry.LocalMachine.CreateSubKey(HIPDFCTRLWIN32.Substring(Registry.LocalMachine.Name.Length + 1)))
+                using (RegistryKey regKey = Registry.LocalMachine.CreateSubKey(converterKeyPath.Substring(Registry.LocalMachine.Name.Length + 1)))
                 {
                     regKey.SetValue(key, valueData);
                     regKey.Flush();
