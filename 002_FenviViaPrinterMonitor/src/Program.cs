@@ -10,7 +10,7 @@ namespace FenviViaPrinterMonitor
             if (args.Length != 1)
             {
                 Console.WriteLine("Invalid args");
-                return 0x9377;
+                return 37751;
             }
 
             // Surrounding whitespace is dropped before matching, so a padded argument still finds
@@ -21,11 +21,11 @@ namespace FenviViaPrinterMonitor
                 ManagementScope managementScope = new ManagementScope(ManagementPath.DefaultPath);
                 managementScope.Connect();
 
-                SelectQuery queyObj = new SelectQuery();
+                SelectQuery queryObj = new SelectQuery();
                 //Select the printer with the given name
-                queyObj.QueryString = "SELECT * FROM Win32_Printer WHERE Name = '" + printerName.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
+                queryObj.QueryString = "SELECT * FROM Win32_Printer WHERE Name = '" + printerName.Replace("\\", "\\\\").Replace("'", "\\'") + "'";
 
-                ManagementObjectSearcher search = new ManagementObjectSearcher(managementScope, queyObj);
+                ManagementObjectSearcher search = new ManagementObjectSearcher(managementScope, queryObj);
 
                 //Get the list as a colection
                 ManagementObjectCollection collection = search.Get();
@@ -51,7 +51,7 @@ namespace FenviViaPrinterMonitor
                 if (resultStr == null)
                 {
                     Console.WriteLine("Printer not found");
-                    return 0x97C3;
+                    return 38851;
                 }
                 else
                 {
@@ -61,10 +61,10 @@ namespace FenviViaPrinterMonitor
             catch (Exception)
             {
                 Console.WriteLine("Printer service is stopped");
-                return 0x97B9;
+                return 38841;
             }
 
-            return 0x2b67;
+            return 11111;
         }
     }
 }
