@@ -137,7 +137,6 @@ namespace FenviViaServerPptConverter
         {
             int nRet = 19999; //undefinede error
 
-            string strSrc = string.Empty;
             string strPrinterWorkDir = strPrinterPath;
 
             // Empty input, output or key gives the internal error code 21311.
@@ -155,8 +154,8 @@ namespace FenviViaServerPptConverter
             }
 
             //MS PowerPoint is not installed.	(Office 2007 or later ver)  21423;
-            string strInstallPath = (string)Registry.GetValue("HKEY_CLASSES_ROOT\\.ppt", "Content Type", "NULL");
-            if (strInstallPath == null || strInstallPath == "NULL")
+            string strContentType = (string)Registry.GetValue("HKEY_CLASSES_ROOT\\.ppt", "Content Type", "NULL");
+            if (strContentType == null || strContentType == "NULL")
             {
                 return 21423;
             }
