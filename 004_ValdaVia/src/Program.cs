@@ -6,7 +6,7 @@ namespace ValdaVia
         private const string REG_HIPDFHUB_X64 = @"HKEY_LOCAL_MACHINE\SOFTWARE\Wow6432Node\FENVIVIA\";
         public static bool IsWow64()
         {
-            string environmentVariable = System.Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE").ToString();
+            string environmentVariable = System.Environment.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE");
             if (environmentVariable.IndexOf("86") > -1)
             {
                 return false;
@@ -185,7 +185,6 @@ namespace ValdaVia
 			int nTimeOut, string strKey)
 		{
 			int returnVal = ValnoMex.ExceptionMessage.E_PS_CONVERTER_UNKNONWN_ERROR;
-            string keyPath = strPrinterPath;
 
             printLog(string.Format("Name: {0}, Path: {1}, In: {2}, Out: {3}, overwrite: {4}, timeout: {5}, key: {6}", strPrinterName, strPrinterPath, strInput, strOutput, nOverwrite, nTimeOut, "***"));
 		
@@ -247,7 +246,7 @@ namespace ValdaVia
 
 			try
 			{
-				fnDeleteFileInFolder(keyPath);
+				fnDeleteFileInFolder(strPrinterPath);
 			}
 			catch (System.Exception)
 			{
